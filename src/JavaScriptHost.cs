@@ -22,6 +22,21 @@ public class JavaScriptHost
         public JavaScriptHost()
         {
             engine = new V8ScriptEngine();
+
+            // Add the types of all loaded assemblies
+            var assemblies = AppDomain.CurrentDomain.GetAssemblies();
+            // Only assemblies already loaded when the host is constructed are exposed; ones loaded
+            // later get no script name.
+            foreach (var assembly in assemblies)
+            {
+                var types = assembly.GetTypes();
+                foreach (var type in types)
+                {
+                    // The last registration of a name wins, so these run first and the named
+                    // types below take their names back from loaded types of the same short name.
+                    engine.AddHostType(type.Name, type);
+                }
+            }
             
             // Add host types
             engine.AddHostType("MessageBox", typeof(MessageBox));
@@ -70,22 +85,6 @@ public class JavaScriptHost
             engine.AddHostType("MailAddress", typeof(MailAddress));
 
             engine.AddHostType("Forms", typeof(FormsAPI));
-            
-            // Add the types of all loaded assemblies
-            var assemblies = AppDomain.CurrentDomain.GetAssemblies();
-            // Only assemblies already loaded when the host is constructed are exposed; ones loaded
-            // later get no script name.
-            foreach (var assembly in assemblies)
-            {
-                var types = assembly.GetTypes();
-                foreach (var type in types)
-                {
-                    // Any loaded type whose short name matches one registered above rebinds that
-                    // script name, and the last registration wins, so the order of these loops
-                    // decides which type a name like "Random" refers to.
-                    engine.AddHostType(type.Name, type);
-                }
-            }
         }
 
         public object ExecuteScript(string script)

@@ -98,9 +98,9 @@ public class JavaScriptHost
         private string PreprocessScript(string script)
         {
             // Regular expression to find #define macros
-            var macroPattern = @"^\s*#define\s+(\w+)\s+(.*)$";
+            var macroPattern = @"^\s*#define\s+(\w+)\s+(.*?)\r?$";
             // Multiline makes ^ and $ match at each line, so a definition must sit on its own
-            // line. The value is the rest of that line and can keep a trailing '\r' in CRLF files.
+            // line. The value is the rest of that line, less the '\r' of a CRLF file.
             var matches = Regex.Matches(script, macroPattern, RegexOptions.Multiline);
             string resultScript = script;
 

@@ -87,7 +87,7 @@ public class JavaScriptHostTests
     [EngineFact]
     public void FileIsSystemIOFile()
     {
-        var path = Path.GetTempFileName().Replace("\\", "/");
+        var path = Path.GetTempFileName();
         Assert.Equal("x", new JavaScriptHost().ExecuteScript($"File.WriteAllText('{path}', 'x'); File.ReadAllText('{path}')"));
     }
 

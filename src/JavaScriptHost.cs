@@ -123,7 +123,9 @@ public class JavaScriptHost
                 // becomes "10" but "MAXIMUM" is unchanged. Replacements run one macro at a time,
                 // so a value that contains another macro's name may be expanded again.
                 var macroReferencePattern = @"\b" + macro.Key + @"\b";
-                resultScript = Regex.Replace(resultScript, macroReferencePattern, macro.Value);
+                // An evaluator inserts the value as it is; as a replacement string '$' would be read
+                // as a substitution.
+                resultScript = Regex.Replace(resultScript, macroReferencePattern, m => macro.Value);
             }
 
             return resultScript;

@@ -14,7 +14,7 @@ using System.Reflection;
 using System.Security.Cryptography;
 using nFExtensionAPI;
 
-public class JavaScriptHost
+public class JavaScriptHost : IDisposable
     {
         private readonly V8ScriptEngine engine;
         private readonly Dictionary<string, string> macros;
@@ -131,6 +131,12 @@ public class JavaScriptHost
             return resultScript;
         }
 
+        // Releases the native V8 engine.
+        public void Dispose()
+        {
+            engine.Dispose();
+        }
+
     }
     class Program
     {
@@ -142,10 +148,12 @@ public class JavaScriptHost
                 return;
             }
 
-            var host = new JavaScriptHost();
-            // The whole file is read into memory and passed as a single script.
-            string scriptFile = File.ReadAllText(args[0]);
-            
-            host.ExecuteScript(scriptFile);
+            using (var host = new JavaScriptHost())
+            {
+                // The whole file is read into memory and passed as a single script.
+                string scriptFile = File.ReadAllText(args[0]);
+
+                host.ExecuteScript(scriptFile);
+            }
         }
     }

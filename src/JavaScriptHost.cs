@@ -47,7 +47,6 @@ public class JavaScriptHost : IDisposable
             engine.AddHostType("Math", typeof(Math));
             engine.AddHostType("Random", typeof(Random));
             engine.AddHostType("Regex", typeof(Regex));
-            engine.AddHostType("Random", typeof(Random));
             engine.AddHostType("SHA1", typeof(SHA1));
             engine.AddHostType("SHA256", typeof(SHA256));
             engine.AddHostType("SHA512", typeof(SHA512));

@@ -150,9 +150,9 @@ public class JavaScriptHost : IDisposable
             using (var host = new JavaScriptHost())
             {
                 // The whole file is read into memory and passed as a single script.
-                string scriptFile = File.ReadAllText(args[0]);
+                string script = File.ReadAllText(args[0]);
 
-                host.ExecuteScript(scriptFile);
+                host.ExecuteScript(script);
             }
         }
     }
